@@ -10,7 +10,6 @@ using SourceGrid;
 using SourceGrid.Cells;
 using SourceGrid.Cells.Controllers;
 using SourceGrid.Cells.Views;
-using SourceGrid.Selection;
 
 
 
@@ -274,6 +273,9 @@ namespace TGPlugin
             // Must come after InitializeComponent, since it sets the button image, the status text
             // and the grid. The grid starts disabled until a connection is made.
             this.ShowConnectStatus(false);
+            // Under Mono the new image leaves the Connect button unplaced until the tool strip
+            // is laid out again.
+            this.toolStrip.PerformLayout();
             
             // Created once from the stored preferences. Later connects pass the current host, port
             // and server again.
