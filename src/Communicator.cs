@@ -56,12 +56,12 @@ namespace TGPlugin
             _mPort = port;
             _mserver = server;
 
-            // If we are already connected, close the connection first.
+            // If we are already connected or listening, close the connection first.
             try
             {
                 // If closing the old connection fails, the error is shown and the new connection
                 // is still attempted.
-                if (_mTcpClient != null && _mTcpClient.Connected == true)
+                if ((_mTcpClient != null && _mTcpClient.Connected == true) || _mTcpListener != null)
                     Disconnect();
             }
             catch (Exception ex)
@@ -137,8 +137,8 @@ namespace TGPlugin
         {
             bool ret_value = false;
 
-            // If we are already connected, close the connection first.
-            if (_mTcpClient != null && _mTcpClient.Connected == true)
+            // If we are already connected or listening, close the connection first.
+            if ((_mTcpClient != null && _mTcpClient.Connected == true) || _mTcpListener != null)
                 Disconnect();
 
             // Connect if needed.
@@ -195,13 +195,24 @@ namespace TGPlugin
 
         private void ListenForClients()
         {
-            _mTcpListener.Start();
-
-            while (true)
+            // A background thread, so that it does not keep the process alive.
+            Thread.CurrentThread.IsBackground = true;
+            // Disconnect clears the field, so the thread keeps its own reference.
+            TcpListener listener = _mTcpListener;
+            try
             {
-                // Each accepted client replaces the stream used for commands, so only the most
-                // recent connection is served.
-                TcpClient client = (TcpClient)_mTcpListener.AcceptTcpClient(); _mStream = client.GetStream();
+                listener.Start();
+
+                while (true)
+                {
+                    // Each accepted client replaces the stream used for commands, so only the most
+                    // recent connection is served.
+                    TcpClient client = (TcpClient)listener.AcceptTcpClient(); _mStream = client.GetStream();
+                }
+            }
+            catch (SocketException)
+            {
+                // Disconnect stopped the listener: the thread ends.
             }
         }
 
@@ -210,8 +221,16 @@ namespace TGPlugin
         {
 
 
-            // The stream is closed and cleared first, so Connected turns false even when the
-            // client is null, as it is in server mode.
+            // The listener is stopped first, so that no client is accepted after the stream is
+            // closed.
+            if (_mTcpListener != null)
+            {
+                _mTcpListener.Stop();
+                _mTcpListener = null;
+            }
+
+            // The stream is closed and cleared, so Connected turns false even when the client is
+            // null, as it is in server mode.
             if (_mStream != null)
             {
                 _mStream.Close();

@@ -675,10 +675,10 @@ namespace TGPlugin
                     if (_mCommunicator.Connect(preferences.Hostname, preferences.Port,
                         preferences.Server))
                     {
-                        ShowConnectStatus(_mCommunicator.Connected);
                         // Blocks the UI thread for 500 ms between connecting and the first
                         // request.
                         System.Threading.Thread.Sleep(500);
+                        ShowConnectStatus(_mCommunicator.Connected);
                         UpdateListView();
                     }
                 }
@@ -791,8 +791,8 @@ namespace TGPlugin
             {
                 if (_mCommunicator.Connect(preferences.Hostname, preferences.Port,preferences.Server ) )
                 {
-                    ShowConnectStatus(_mCommunicator.Connected);
                     System.Threading.Thread.Sleep(500);
+                    ShowConnectStatus(_mCommunicator.Connected);
                     UpdateListView();
                 }
             }
