@@ -1,0 +1,209 @@
+using System;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using TargetStub;
+using Xunit;
+
+namespace TGPlugin.Tests
+{
+    public class JobTests : FormTestBase
+    {
+        private static readonly bool[] EngineBoxes =
+        {
+            // Warning (system mask, greyed), Interface, State, Info, then EventIn to Special.
+            true, false, true, true, false, false, false, false, false, false, false, false, false, false, false
+        };
+
+        [Fact]
+        public void WindowOpensWithHeaderRowDisconnected()
+        {
+            _mForm.Show();
+
+            string[] headers = Enumerable.Range(0, 16).Select(col => (string)Grid[0, col].Value).ToArray();
+            Assert.Equal(new[] { "Component", "Warning", "Interface", "State", "Info", "EventIn", "EventOut",
+                "EventInHighFreq", "EventOutHighFreq", "Free1", "Free2", "Free3", "Free4", "Free5", "Free6", "Special" }, headers);
+            Assert.Equal(1, Grid.RowsCount);
+            Assert.Equal("Disconnected", Status);
+            Assert.False(Grid.Enabled);
+            ToolStrip toolStrip = Field<ToolStrip>(_mForm, "toolStrip");
+            Assert.Equal(new[] { "Preferences", "toolStripBtnConnect" }, toolStrip.Items.Cast<ToolStripItem>().Select(item => item.Text).ToArray());
+            Assert.True(toolStrip.Items[1].Bounds.Left >= toolStrip.Items[0].Bounds.Right);
+        }
+
+        [Fact]
+        public void ConnectLoadsOneRowPerComponent()
+        {
+            StartTarget(50301);
+            SetPreferences(50301, false, false);
+            _mForm.Show();
+
+            ClickConnect();
+
+            Assert.Equal("Connected", Status);
+            Assert.True(Grid.Enabled);
+            Assert.Equal(new[] { "Engine", "Brakes", "Lights" }, new[] { 1, 2, 3 }.Select(row => (string)Grid[row, 0].Value).ToArray());
+            Assert.Equal(EngineBoxes, RowBoxes(1));
+            Assert.Equal(new[] { true, true }, RowBoxes(3).Take(2).ToArray());
+            Assert.Same(Field<object>(_mForm, "_mdisabledCheckBoxView"), Grid[2, 1].View);
+            Assert.Same(Field<object>(_mForm, "_menabledCheckBoxView"), Grid[2, 2].View);
+        }
+
+        [Fact]
+        public void CheckboxClickSetsTheRowMaskAndShowsTheReadBack()
+        {
+            Target target = StartTarget(50302);
+            SetPreferences(50302, false, false);
+            _mForm.Show();
+            ClickConnect();
+
+            // Brakes: tick EventIn (0x200); Warning is sent too, as it shows ticked.
+            ClickCell(2, 5);
+
+            Assert.Equal(0x201, target.Masks["Brakes"]);
+            Assert.True((bool)Grid[2, 5].Value);
+            Assert.Equal(0x102, target.Masks["Engine"]);
+        }
+
+        [Fact]
+        public void ConnectAgainDisconnects()
+        {
+            Target target = StartTarget(50303);
+            SetPreferences(50303, false, false);
+            _mForm.Show();
+            ClickConnect();
+
+            ClickConnect();
+
+            Assert.Equal("Disconnected", Status);
+            Assert.False(Grid.Enabled);
+            Assert.True(target.ConnectionClosed.WaitOne(5000));
+        }
+
+        [Fact]
+        public void CloseDisconnectsHidesAndShowsAgain()
+        {
+            Target target = StartTarget(50304);
+            SetPreferences(50304, false, false);
+            _mForm.Show();
+            ClickConnect();
+
+            _mForm.Close();
+
+            Assert.True(target.ConnectionClosed.WaitOne(5000));
+            Assert.Equal("Disconnected", Status);
+            Assert.False(_mForm.Visible);
+            Assert.False(_mForm.IsDisposed);
+            Assert.Equal(1, _mHost.Refreshed);
+            _mForm.Show();
+            Assert.True(_mForm.Visible);
+        }
+
+        [Fact]
+        public void PreferencesOkStoresAndCancelKeeps()
+        {
+            StartTarget(50305);
+            _mForm.Show();
+
+            SetInPreferencesDialog("127.0.0.1", 50305, true);
+            Settings.Reload();
+            Assert.Equal("127.0.0.1", Settings["Hostname"]);
+            Assert.Equal(50305, Settings["Port"]);
+            ClickConnect();
+            Assert.Equal(4, Grid.RowsCount);
+
+            SetInPreferencesDialog("elsewhere", 1, false);
+            Settings.Reload();
+            Assert.Equal("127.0.0.1", Settings["Hostname"]);
+            Assert.Equal(50305, Settings["Port"]);
+        }
+
+        private void SetInPreferencesDialog(string hostname, int port, bool ok)
+        {
+            System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
+            timer.Interval = 100;
+            timer.Tick += delegate
+            {
+                Form dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(form => form is PreferencesForm);
+                if (dialog == null || !dialog.Visible)
+                    return;
+                timer.Stop();
+                dialog.Controls["txtHostname"].Text = hostname;
+                ((NumericUpDown)dialog.Controls["numPort"]).Value = port;
+                ((Button)dialog.Controls[ok ? "btnOK" : "btnCancel"]).PerformClick();
+            };
+            timer.Start();
+            Field<ToolStripButton>(_mForm, "toolStripBtnSettings").PerformClick();
+            timer.Dispose();
+        }
+
+        [Fact]
+        public void AutoConnectOnShowLoadsGrid()
+        {
+            StartTarget(50306);
+            SetPreferences(50306, false, true);
+
+            _mForm.Show();
+
+            Assert.Equal("Connected", Status);
+            Assert.Equal(4, Grid.RowsCount);
+        }
+
+        [Fact]
+        public void ServerModeLoadsGridAndConnectsAgain()
+        {
+            Target target = new Target(0x1, new string[] { "Engine=258" });
+            Thread thread = new Thread(() => target.ConnectTo("127.0.0.1", 50307));
+            thread.IsBackground = true;
+            thread.Start();
+            SetPreferences(50307, true, false);
+            _mForm.Show();
+
+            ClickConnect();
+            Assert.Equal("Connected", Status);
+            Assert.Equal(EngineBoxes, RowBoxes(1));
+            Assert.True(Field<Thread>(Field<Communicator>(_mForm, "_mCommunicator"), "_mListenThread").IsBackground);
+
+            ClickConnect();
+            Assert.Equal("Disconnected", Status);
+            ClickConnect();
+            Assert.Equal("Connected", Status);
+            Assert.Equal(2, Grid.RowsCount);
+        }
+
+        [Fact]
+        public void ErrorPathsShowTheirMessage()
+        {
+            SetPreferences(50308, false, false);
+            _mForm.Show();
+
+            Assert.Single(MessageBoxes(ClickConnect));
+            Assert.Equal("Disconnected", Status);
+
+            // A target whose CompCountGet reply carries a non-zero status.
+            Target target = new Target(0, new string[0]);
+            System.Net.Sockets.TcpListener listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 50308);
+            listener.Start();
+            Thread thread = new Thread(() =>
+            {
+                System.Net.Sockets.NetworkStream stream = listener.AcceptTcpClient().GetStream();
+                byte[] buffer = new byte[256];
+                int count;
+                while ((count = stream.Read(buffer, 0, buffer.Length)) > 0)
+                {
+                    string request = System.Text.Encoding.ASCII.GetString(buffer, 0, count);
+                    string reply = request.Contains("CompCountGet") ? "[IS,CompCountGet,3,1]" : target.Answer(request);
+                    byte[] bytes = System.Text.Encoding.ASCII.GetBytes(reply);
+                    stream.Write(bytes, 0, bytes.Length);
+                }
+            });
+            thread.IsBackground = true;
+            thread.Start();
+
+            Assert.Equal(new[] { "Error in CompCountGet response message" }, MessageBoxes(ClickConnect));
+            Assert.Equal("Connected", Status);
+            Assert.Equal(1, Grid.RowsCount);
+            listener.Stop();
+        }
+    }
+}
