@@ -76,6 +76,15 @@ namespace TGPlugin.Tests
             return (target);
         }
 
+        protected Target ShowConnected(int port)
+        {
+            Target target = StartTarget(port);
+            SetPreferences(port, false, false);
+            _mForm.Show();
+            ClickConnect();
+            return (target);
+        }
+
         protected Grid Grid
         {
             get { return (Field<Grid>(_mForm, "lvLogSelect")); }

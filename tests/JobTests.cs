@@ -34,11 +34,7 @@ namespace TGPlugin.Tests
         [Fact]
         public void ConnectLoadsOneRowPerComponent()
         {
-            StartTarget(50301);
-            SetPreferences(50301, false, false);
-            _mForm.Show();
-
-            ClickConnect();
+            ShowConnected(50301);
 
             Assert.Equal("Connected", Status);
             Assert.True(Grid.Enabled);
@@ -52,15 +48,16 @@ namespace TGPlugin.Tests
         [Fact]
         public void CheckboxClickSetsTheRowMaskAndShowsTheReadBack()
         {
-            Target target = StartTarget(50302);
-            SetPreferences(50302, false, false);
-            _mForm.Show();
-            ClickConnect();
+            Target target = ShowConnected(50302);
+
+            SourceGrid.Cells.Cell clicked = Grid[2, 5];
 
             // Brakes: tick EventIn (0x200); Warning is sent too, as it shows ticked.
             ClickCell(2, 5);
 
             Assert.Equal(0x201, target.Masks["Brakes"]);
+            // The row is redrawn from the mask read back.
+            Assert.NotSame(clicked, Grid[2, 5]);
             Assert.True((bool)Grid[2, 5].Value);
             Assert.Equal(0x102, target.Masks["Engine"]);
         }
@@ -68,10 +65,7 @@ namespace TGPlugin.Tests
         [Fact]
         public void ConnectAgainDisconnects()
         {
-            Target target = StartTarget(50303);
-            SetPreferences(50303, false, false);
-            _mForm.Show();
-            ClickConnect();
+            Target target = ShowConnected(50303);
 
             ClickConnect();
 
@@ -83,10 +77,7 @@ namespace TGPlugin.Tests
         [Fact]
         public void CloseDisconnectsHidesAndShowsAgain()
         {
-            Target target = StartTarget(50304);
-            SetPreferences(50304, false, false);
-            _mForm.Show();
-            ClickConnect();
+            Target target = ShowConnected(50304);
 
             _mForm.Close();
 
