@@ -8,7 +8,6 @@ using System.Threading;
 using System.Windows.Forms;
 using SourceGrid;
 using TargetStub;
-using TGPlugin;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]

@@ -137,7 +137,6 @@ namespace SourceGrid
         public Grid()
         {
             _mRows = new RowsCollection(this);
-            this.DoubleBuffered = true;
         }
 
         public int ColumnsCount

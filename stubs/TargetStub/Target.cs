@@ -33,7 +33,7 @@ namespace TargetStub
             }
         }
 
-        public static int ParseMask(string text)
+        private static int ParseMask(string text)
         {
             text = text.Trim();
             if (text.StartsWith("0x"))
