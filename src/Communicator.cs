@@ -122,6 +122,8 @@ namespace TGPlugin
             }
             catch (Exception ex)
             {
+                // A failed attempt leaves no client behind.
+                Disconnect();
                 MessageBox.Show(ex.Message, "Error");
             }
 
@@ -186,6 +188,7 @@ namespace TGPlugin
                 }
                 catch (Exception ex)
                 {
+                    Disconnect();
                     MessageBox.Show(ex.Message, "Error");
                 }
             }
@@ -206,8 +209,14 @@ namespace TGPlugin
                 while (true)
                 {
                     // Each accepted client replaces the stream used for commands, so only the most
-                    // recent connection is served.
-                    TcpClient client = (TcpClient)listener.AcceptTcpClient(); _mStream = client.GetStream();
+                    // recent connection is served; the previous one is closed.
+                    TcpClient client = (TcpClient)listener.AcceptTcpClient();
+                    // As in client mode, a blocked Read or Write gives up after 5000 ms.
+                    client.ReceiveTimeout = 5000;
+                    client.SendTimeout = 5000;
+                    if (_mStream != null)
+                        _mStream.Close();
+                    _mStream = client.GetStream();
                 }
             }
             catch (SocketException)
@@ -297,10 +306,12 @@ namespace TGPlugin
             try
             {
                 // The reply ends as soon as no more bytes are already buffered, so text that
-                // arrives later is left for the next call.
+                // arrives later is left for the next call. Read gives 0 once the peer has closed
+                // the connection, which is a failure.
                 do
                 {
-                    _mStream.Read(arr_byte_response, 0, 1);
+                    if (_mStream.Read(arr_byte_response, 0, 1) == 0)
+                        throw new System.IO.EndOfStreamException();
                     response = response + asciiEnc.GetString(arr_byte_response);
                 } while (_mStream.DataAvailable);
                 ret_value = true;
