@@ -259,8 +259,9 @@ namespace TGPlugin
         private SourceGrid.Cells.Views.CheckBox _menabledCheckBoxView = new SourceGrid.Cells.Views.CheckBox();  
 		private SourceGrid.Cells.Views.CheckBox _mdisabledCheckBoxView = new SourceGrid.Cells.Views.CheckBox(); 
         /// <summary>
-        /// Static, so every instance of the form shares one list. It holds at most 50 names,
-        /// indexed by each component's position in the target's list.
+        /// Static, so every instance of the form shares one list. It starts with room for 50
+        /// names and grows when the target reports more, indexed by each component's position in
+        /// the target's list.
         /// </summary>
         private static string[] _mComponents = new string[50];
         private int _mlvWidth = 600;
@@ -493,6 +494,8 @@ namespace TGPlugin
                     {
                         MessageBox.Show("Error in CompCountGet response message", "Error");
                     }
+                    if (compCount > _mComponents.Length)
+                        _mComponents = new string[compCount];
                     for (int i = 0; i < compCount; i++)
                     {
                         _mCommunicator.SendCommand("[IS,CompNameGet," + i + "]\n");
@@ -621,26 +624,26 @@ namespace TGPlugin
                         _mlvHeight = s.Height + 80;
                         Size = new Size(_mlvWidth, _mlvHeight);
                         this.Refresh();
-                        //
-                        //leave Service mode
-                        //
-                        _mCommunicator.SendCommand("[CL_SC,LeaveServiceMode]\n");
-                        // The modes are left in the reverse of the order they were entered:
-                        // service mode first, then master.
-                        if (!_mCommunicator.ReceiveResponse(out recvStr))
-                        {
-                            MessageBox.Show("Could not leave Service mode", "Error");
-                        }
-                        //
-                        //leave Master mode
-                        //
-                        _mCommunicator.SendCommand("[CL_SC,ReleaseMaster]\n");
-                        if (!_mCommunicator.ReceiveResponse(out recvStr))
-                        {
-                            MessageBox.Show("Could not release Master mode", "Error");
-                            return;
-                        }
                     }
+                }
+                //
+                //leave Service mode
+                //
+                _mCommunicator.SendCommand("[CL_SC,LeaveServiceMode]\n");
+                // The modes are left in the reverse of the order they were entered:
+                // service mode first, then master, even when a query above failed.
+                if (!_mCommunicator.ReceiveResponse(out recvStr))
+                {
+                    MessageBox.Show("Could not leave Service mode", "Error");
+                }
+                //
+                //leave Master mode
+                //
+                _mCommunicator.SendCommand("[CL_SC,ReleaseMaster]\n");
+                if (!_mCommunicator.ReceiveResponse(out recvStr))
+                {
+                    MessageBox.Show("Could not release Master mode", "Error");
+                    return;
                 }
             }
             else
