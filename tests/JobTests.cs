@@ -1,5 +1,9 @@
 using System;
+using System.Collections.Generic;
+using System.Diagnostics;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading;
 using System.Windows.Forms;
 using TargetStub;
@@ -173,28 +177,87 @@ namespace TGPlugin.Tests
 
             // A target whose CompCountGet reply carries a non-zero status.
             Target target = new Target(0, new string[0]);
-            System.Net.Sockets.TcpListener listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 50308);
+            StartPeer(50308, request => request.Contains("CompCountGet") ? "[IS,CompCountGet,3,1]" : target.Answer(request));
+
+            Assert.Equal(new[] { "Error in CompCountGet response message" }, MessageBoxes(ClickConnect));
+            Assert.Equal("Connected", Status);
+            Assert.Equal(1, Grid.RowsCount);
+        }
+
+        [Fact]
+        public void FailedRepliesEndTheRefresh()
+        {
+            SetPreferences(50309, false, false);
+            _mForm.Show();
+
+            // The target closes the connection instead of replying.
+            StartPeer(50309, request => "");
+            List<string> texts = MessageBoxes(ClickConnect);
+            Assert.Equal(2, texts.Count);
+            Assert.EndsWith("Is the application running?", texts[0]);
+            Assert.Equal("Could not obtain Master mode", texts[1]);
+            ClickConnect();
+
+            // No CompCountGet reply: service and master mode are still left.
+            Target target = new Target(0, new string[0]);
+            List<string> requests = StartPeer(50310, request => request.Contains("CompCountGet") ? null : target.Answer(request));
+            SetPreferences(50310, false, false);
+            Assert.Single(MessageBoxes(ClickConnect));
+            Assert.Equal(new[] { "[CL_SC,LeaveServiceMode]\n", "[CL_SC,ReleaseMaster]\n" }, requests.Skip(3).ToArray());
+            ClickConnect();
+
+            // Server mode, a target that connects and stays silent for 10 s: the reply times out.
+            SetPreferences(50311, true, false);
+            Thread thread = new Thread(() =>
+            {
+                Thread.Sleep(200);
+                TcpClient silent = new TcpClient("127.0.0.1", 50311);
+                Thread.Sleep(10000);
+                silent.Close();
+            });
+            thread.IsBackground = true;
+            thread.Start();
+            Stopwatch watch = Stopwatch.StartNew();
+            Assert.Equal("Could not obtain Master mode", MessageBoxes(ClickConnect).Last());
+            Assert.InRange(watch.ElapsedMilliseconds, 0, 9000);
+        }
+
+        /// <summary>
+        /// A target on the port for one connection. It answers each request with reply(request):
+        /// nothing for null, and for "" it closes the connection. Returns the requests it got.
+        /// </summary>
+        private static List<string> StartPeer(int port, Func<string, string> reply)
+        {
+            List<string> requests = new List<string>();
+            TcpListener listener = new TcpListener(IPAddress.Loopback, port);
             listener.Start();
             Thread thread = new Thread(() =>
             {
-                System.Net.Sockets.NetworkStream stream = listener.AcceptTcpClient().GetStream();
+                TcpClient client = listener.AcceptTcpClient();
+                listener.Stop();
+                NetworkStream stream = client.GetStream();
                 byte[] buffer = new byte[256];
                 int count;
                 while ((count = stream.Read(buffer, 0, buffer.Length)) > 0)
                 {
                     string request = System.Text.Encoding.ASCII.GetString(buffer, 0, count);
-                    string reply = request.Contains("CompCountGet") ? "[IS,CompCountGet,3,1]" : target.Answer(request);
-                    byte[] bytes = System.Text.Encoding.ASCII.GetBytes(reply);
-                    stream.Write(bytes, 0, bytes.Length);
+                    requests.Add(request);
+                    string answer = reply(request);
+                    if (answer == "")
+                    {
+                        client.Close();
+                        return;
+                    }
+                    if (answer != null)
+                    {
+                        byte[] bytes = System.Text.Encoding.ASCII.GetBytes(answer);
+                        stream.Write(bytes, 0, bytes.Length);
+                    }
                 }
             });
             thread.IsBackground = true;
             thread.Start();
-
-            Assert.Equal(new[] { "Error in CompCountGet response message" }, MessageBoxes(ClickConnect));
-            Assert.Equal("Connected", Status);
-            Assert.Equal(1, Grid.RowsCount);
-            listener.Stop();
+            return (requests);
         }
     }
 }
