@@ -220,8 +220,8 @@ namespace TGPlugin
             this.Name = "LogSelectForm";
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
             this.Text = "LogSelectForm";
-            this.VisibleChanged += new System.EventHandler(this.LogSelectFor_mVisibleChanged);
-            this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.LogSelectFor_mFormClosing);
+            this.VisibleChanged += new System.EventHandler(this.LogSelectForm_VisibleChanged);
+            this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.LogSelectForm_FormClosing);
             this.statusStrip.ResumeLayout(false);
             this.statusStrip.PerformLayout();
             this.toolStrip.ResumeLayout(false);
@@ -771,13 +771,13 @@ namespace TGPlugin
                 }
             }
         }
-        private void LogSelectFor_mFormClosing(object sender, FormClosingEventArgs e)
+        private void LogSelectForm_FormClosing(object sender, FormClosingEventArgs e)
         {
             // Disconnect is called on every close, whether or not a connection is open.
             this._mCommunicator.Disconnect();
             ShowConnectStatus(this._mCommunicator.Connected);
         }
-        private void LogSelectFor_mVisibleChanged(object sender, EventArgs e)
+        private void LogSelectForm_VisibleChanged(object sender, EventArgs e)
         {
         }
         private void toolStripBtnSettings_Click(object sender, EventArgs e)
