@@ -210,7 +210,7 @@ namespace TGPlugin
                 {
                     // Each accepted client replaces the stream used for commands, so only the most
                     // recent connection is served; the previous one is closed.
-                    TcpClient client = (TcpClient)listener.AcceptTcpClient();
+                    TcpClient client = listener.AcceptTcpClient();
                     // As in client mode, a blocked Read or Write gives up after 5000 ms.
                     client.ReceiveTimeout = 5000;
                     client.SendTimeout = 5000;

@@ -119,7 +119,7 @@ namespace TGPlugin
             // 
             this.lvLogSelect.ColumnsCount = 10;
             this.lvLogSelect.Dock = System.Windows.Forms.DockStyle.Fill;
-            this.lvLogSelect.FixedColumns = ((byte)(10));
+            this.lvLogSelect.FixedColumns = 10;
             this.lvLogSelect.FixedRows = 1;
             this.lvLogSelect.Location = new System.Drawing.Point(0, 0);
             this.lvLogSelect.Name = "lvLogSelect";
